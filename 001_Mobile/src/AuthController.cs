@@ -1,5 +1,4 @@
 using Data;
-using Data.Constant;
 using Data.Models;
 using System;
 using System.Collections.Generic;

@@ -1,8 +1,6 @@
 using System;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Plugin.Media;
-using Plugin.Media.Abstractions;
 
 namespace Mobile
 {

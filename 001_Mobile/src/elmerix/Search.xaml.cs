@@ -83,7 +83,7 @@ namespace Mobile.elmerix {
 			picLst.Where(x => x.FileData == null).ToList().ForEach(x => {
 				// download from server if doesn't exist
 				if (Util.DownloadFromUrl(Util.GetFileUrl(ConstantName.ServerUrl,
-						new FileData { RecordID = x.RecordId, Source = Constant.SysAppId.AppElmerix, Data = false }), out byte[] fileData) && fileData.Length > 100) {
+						new FileData { RecordID = x.RecordId, Source = Constant.SysAppId.Elmerix, Data = false }), out byte[] fileData) && fileData.Length > 100) {
 					x.FileData = fileData;
 					x.FileDataSmall = fileData;
 					downloaded = true;
