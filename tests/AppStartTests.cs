@@ -1,3 +1,4 @@
+using StandIn;
 using Xunit;
 
 namespace Tests
@@ -14,12 +15,10 @@ namespace Tests
             Assert.Contains("1 RaldaVik", shown);
             Assert.Contains("[progress 1.0]", shown);
 
-            screen.Tap("Continue");
-            screen.WaitFor("== Login ==");
+            screen.Step("Continue", "== Login ==");
             screen.Fill("email", "admin@wcrew.test");
             screen.Fill("password", "admin123");
-            screen.Tap("Login");
-            screen.WaitFor("== Dashboard ==");
+            screen.Step("Login", "== Dashboard ==");
 
             // Started again: no update (it would stop at an error with the server down).
             TestServer.Stop();
@@ -27,6 +26,32 @@ namespace Tests
             shown = screen.WaitFor("== Dashboard ==");
             Assert.Contains("Ana Reyes", shown);
             Assert.DoesNotContain("[alert]", shown);
+        }
+
+        static Screen StartWithServerDown()
+        {
+            TestServer.Stop();
+            var screen = Phone.Start();
+            screen.WaitFor("[alert] Error: Connection refused");
+            return screen;
+        }
+
+        [Fact]
+        public void ServerDownShowsTheErrorAndContinueStillWorks()
+        {
+            var screen = StartWithServerDown();
+            screen.Step("Close", "[button] Continue");
+            screen.Step("Continue", "== Login ==");
+        }
+
+        [Fact]
+        public void ExceptionDetailsOpenTheErrorPage()
+        {
+            var screen = StartWithServerDown();
+            var shown = screen.Step("Details", "System.Net.Http.HttpRequestException: Connection refused");
+            Assert.Contains("at Mobile.MainPage.UpdateDbAsync()", shown);
+            screen.Back();
+            screen.WaitFor("[button] Continue");
         }
     }
 }

@@ -27,17 +27,53 @@ namespace Tests
             return Screen.Launch(typeof(Mobile.Droid.MainActivity).Assembly);
         }
 
-        /// <summary>Waits until the screen shows the text; fails with what it shows.</summary>
-        public static string WaitFor(this Screen screen, string text, int seconds = 20)
+        /// <summary>A fresh install against fresh server data, signed in through the login page.</summary>
+        public static Screen SignedIn(string email = "admin@wcrew.test", string password = "admin123")
         {
-            var until = DateTime.UtcNow.AddSeconds(seconds);
-            string shown;
-            while (!(shown = screen.Text).Contains(text))
+            TestServer.Start();
+            var screen = Start();
+            screen.Step("Continue", "== Login ==");
+            screen.Fill("email", email);
+            screen.Fill("password", password);
+            screen.Step("Login", "== Dashboard ==");
+            return screen;
+        }
+
+        /// <summary>Waits until the screen shows the text; fails with what it shows.</summary>
+        public static string WaitFor(this Screen screen, string text)
+        {
+            string shown = null;
+            Until(() => (shown = screen.Text).Contains(text), () => $"Waited for \"{text}\"; the screen shows:\n{shown}");
+            return shown;
+        }
+
+        public static void Until(Func<bool> done, Func<string> failure)
+        {
+            var until = DateTime.UtcNow.AddSeconds(20);
+            while (!done())
             {
-                Assert.True(DateTime.UtcNow < until, $"Waited for \"{text}\"; the screen shows:\n{shown}");
+                Assert.True(DateTime.UtcNow < until, failure());
                 Thread.Sleep(50);
             }
-            return shown;
+        }
+
+        /// <summary>Taps once the screen offers it, then waits until the screen shows the text.</summary>
+        public static string Step(this Screen screen, string tap, string then)
+        {
+            Until(() =>
+            {
+                try { screen.Tap(tap); return true; }
+                catch (InvalidOperationException) { return false; }
+            }, () => $"Nothing to tap: {tap}; the screen shows:\n{screen.Text}");
+            return screen.WaitFor(then);
+        }
+
+        /// <summary>Opens a page on top of the app, as a caller of it would.</summary>
+        public static T Open<T>(Func<T> create) where T : Xamarin.Forms.Page
+        {
+            T page = null;
+            Screen.Ui.Invoke(() => Xamarin.Forms.Application.Current.MainPage.Navigation.PushAsync(page = create()));
+            return page;
         }
     }
 }

@@ -1,8 +1,10 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using Microsoft.AspNetCore.Builder;
+using Newtonsoft.Json;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -33,10 +35,18 @@ namespace Tests
             return p;
         }
 
-        public static void Start()
+        /// <summary>Starts it with fresh seed data, changed by edit first.</summary>
+        public static void Start(Action<Server.SeedData> edit = null)
         {
             Stop();
-            app = Server.ServerStub.Build(port);
+            string file = null;
+            if (edit != null)
+            {
+                var data = JsonConvert.DeserializeObject<Server.SeedData>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json")));
+                edit(data);
+                File.WriteAllText(file = Path.GetTempFileName(), JsonConvert.SerializeObject(data));
+            }
+            app = Server.ServerStub.Build(port, file);
             app.StartAsync().GetAwaiter().GetResult();
         }
 
