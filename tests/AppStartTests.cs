@@ -8,9 +8,8 @@ namespace Tests
         [Fact]
         public void FirstLaunchUpdatesThenKeptSignInOpensDashboard()
         {
-            TestServer.Start();
-            var screen = Phone.Start();
-            var shown = screen.WaitFor("[button] Continue");
+            var screen = Phone.Installed();
+            var shown = screen.Text;
             Assert.Contains("1 Common", shown);
             Assert.Contains("1 RaldaVik", shown);
             Assert.Contains("[progress 1.0]", shown);

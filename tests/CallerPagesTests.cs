@@ -9,18 +9,10 @@ namespace Tests
     /// <summary>DatePickerEx and PickerEx, opened as their callers open them.</summary>
     public class CallerPagesTests
     {
-        static StandIn.Screen Started()
-        {
-            TestServer.Start();
-            var screen = Phone.Start();
-            screen.WaitFor("[button] Continue");
-            return screen;
-        }
-
         [Fact]
         public void DatePickerReturnsOnlyAValidDateAndTime()
         {
-            var screen = Started();
+            var screen = Phone.Installed();
             int year = DateTime.Now.Year + 1;
             var picker = Phone.Open(() => new DatePickerEx("Sail date", null, false, true));
             DateTime? chosen = null;
@@ -60,7 +52,7 @@ namespace Tests
         [Fact]
         public void PickerFiltersAndHandsOnTheTappedItem()
         {
-            var screen = Started();
+            var screen = Phone.Installed();
             var ports = new List<SearchPickerItem>
             {
                 new SearchPickerItem(1, "Manila", Color.Black, "Philippines"),

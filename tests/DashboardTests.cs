@@ -43,6 +43,7 @@ namespace Tests
             Console.SetOut(log);
             try
             {
+                Connectivity.NetworkAccess = NetworkAccess.Internet;
                 screen.Step("btnReset", "[sheet] Sync: [Cancel] [Sync Data] [Sync and Reset Data]");
                 screen.Tap("Cancel");
 

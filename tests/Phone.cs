@@ -27,11 +27,19 @@ namespace Tests
             return Screen.Launch(typeof(Mobile.Droid.MainActivity).Assembly);
         }
 
-        /// <summary>A fresh install against fresh server data, signed in through the login page.</summary>
-        public static Screen SignedIn(string email = "admin@wcrew.test", string password = "admin123")
+        /// <summary>A fresh install against fresh server data, its first-launch update done.</summary>
+        public static Screen Installed()
         {
             TestServer.Start();
             var screen = Start();
+            screen.WaitFor("[button] Continue");
+            return screen;
+        }
+
+        /// <summary>A fresh install, signed in through the login page.</summary>
+        public static Screen SignedIn(string email = "admin@wcrew.test", string password = "admin123")
+        {
+            var screen = Installed();
             screen.Step("Continue", "== Login ==");
             screen.Fill("email", email);
             screen.Fill("password", password);

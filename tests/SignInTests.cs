@@ -7,8 +7,7 @@ namespace Tests
     {
         static StandIn.Screen LoginPage()
         {
-            TestServer.Start();
-            var screen = Phone.Start();
+            var screen = Phone.Installed();
             screen.Step("Continue", "== Login ==");
             return screen;
         }
