@@ -36,8 +36,8 @@ namespace Data
         protected async Task<List<SyncResponse>> DownloadAsync(string table, bool all, long? id = null, Action<List<object>> beforeSave = null)
         {
             var started = DateTime.UtcNow;
-            var last = db.SysProps.Find(LastSync, table);
-            var request = new SyncDownloadRequest { table = table, since = all ? null : last?.LastEdit, id = id };
+            var since = all ? null : db.SysProps.Find(LastSync, table)?.LastEdit;
+            var request = new SyncDownloadRequest { table = table, since = since, id = id };
 
             var reply = await Util.SendAsync(url, JsonConvert.SerializeObject(request), "application/json");
             var items = JsonConvert.DeserializeObject<List<SyncResponse>>(reply) ?? new List<SyncResponse>();
@@ -56,12 +56,7 @@ namespace Data
                     db.Entry(existing).CurrentValues.SetValues(row);
             }
 
-            if (last == null)
-            {
-                last = new SysProps { RecordId = 1L, Version = started, Type = LastSync, Name = table };
-                db.SysProps.Add(last);
-            }
-            last.LastEdit = started;
+            db.SysPropsRow(LastSync, table).LastEdit = started;
             db.SaveChanges();
             return items;
         }

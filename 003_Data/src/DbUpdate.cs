@@ -42,14 +42,8 @@ namespace Data
             if (GetDbVersion() >= version)
                 return;
 
-            var now = DateTime.UtcNow;
-            var row = db.SysProps.Find(DbVersion, module);
-            if (row == null)
-            {
-                row = new SysProps { RecordId = 1L, Version = now, Type = DbVersion, Name = module };
-                db.SysProps.Add(row);
-            }
-            row.LastEdit = now;
+            var row = db.SysPropsRow(DbVersion, module);
+            row.LastEdit = DateTime.UtcNow;
             row.Nvalue = version;
             db.SaveChanges();
         }

@@ -16,14 +16,8 @@ namespace Data
         {
             var now = DateTime.UtcNow;
             string n = string.IsNullOrEmpty(name) ? LastSignIn : name;
-            var rows = db.SysProps.Where(x => x.Type == LastSignIn).ToList();
-            var row = rows.FirstOrDefault(x => x.Name == n);
-            db.SysProps.RemoveRange(rows.Where(x => x != row));
-            if (row == null)
-            {
-                row = new SysProps { RecordId = 1L, Version = now, Type = LastSignIn, Name = n };
-                db.SysProps.Add(row);
-            }
+            db.SysProps.RemoveRange(db.SysProps.Where(x => x.Type == LastSignIn && x.Name != n));
+            var row = db.SysPropsRow(LastSignIn, n);
             row.LastEdit = now;
             row.Svalue = email;
             row.Nvalue = id;
