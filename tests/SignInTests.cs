@@ -1,3 +1,4 @@
+using Microsoft.EntityFrameworkCore;
 using Xunit;
 
 namespace Tests
@@ -72,9 +73,17 @@ namespace Tests
             screen.Fill("ConfirmPassword", "maria123");
             screen.Step("Save", "== Login ==");
 
-            screen.Fill("email", "maria@crew.test");
-            screen.Fill("password", "maria123");
-            Assert.Contains("-1002 Cruz, Maria", screen.Step("Login", "== Dashboard =="));
+            // The sign-in goes on after the page pops; once it has kept the account, the next
+            // start opens the new account's Dashboard.
+            string file = new Mobile.Droid.FileHelper().GetLocalFilePath(Data.ConstantName.OfflineDbFileName, null);
+            Phone.Until(() =>
+            {
+                using (var db = new Data.Models.SqlDbContext(new DbContextOptionsBuilder<Data.Models.SqlDbContext>().UseSqlite($"Filename={file}").Options))
+                    return db.AuthUsers.Find(-1002L) != null;
+            }, () => "The sign-up did not sign in.");
+            var shown = Phone.Start(false).WaitFor("== Dashboard ==");
+            Assert.Contains("-1002 Cruz, Maria", shown);
+            Assert.Contains("\nCrew\n", shown);
         }
 
         [Fact]

@@ -81,12 +81,15 @@ namespace Mobile
                 // If data is submitted, login app.
                 if ((data != null) && data.Submitted)
                 {
-                    // A successful signup logs in through seafarer.Auth rather than
-                    // AuthController, and no navigation follows here.
-                    using (var auth = new seafarer.Auth(App.Db))
+                    // A successful signup logs in through AuthController, off the main thread as
+                    // the Login button does, and no navigation follows here.
+                    await Task.Run(() =>
                     {
-                        await auth.LoginAsync(data.Email, data.Password);
-                    }
+                        using (var AuthDb = new AuthController(App.Db))
+                        {
+                            AuthDb.Login(data.Email, data.Password);
+                        }
+                    });
                 }
             });
 

@@ -11,6 +11,7 @@ namespace Mobile.Droid
         {
             base.OnCreate(savedInstanceState);
 
+            Acr.UserDialogs.UserDialogs.Init(this);
             global::Xamarin.Forms.Forms.Init(this, savedInstanceState);
             LoadApplication(new App());
         }

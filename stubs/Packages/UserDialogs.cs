@@ -27,7 +27,18 @@ namespace Acr.UserDialogs
 
     public static class UserDialogs
     {
-        public static IUserDialogs Instance { get; } = new ConsoleDialogs();
+        static IUserDialogs instance;
+
+        // The package takes the Android activity; the console dialogs need nothing from it.
+        public static void Init(object activity)
+        {
+            instance = new ConsoleDialogs();
+        }
+
+        public static IUserDialogs Instance
+        {
+            get { return instance ?? throw new InvalidOperationException("Call UserDialogs.Init(activity) in the first activity before using UserDialogs.Instance."); }
+        }
     }
 
     class ConsoleDialogs : IUserDialogs
