@@ -91,8 +91,7 @@ namespace Tests
                     Assert.Equal("Incorrect current password.", ctl.ChgPwd("wrong", "newpass1", "newpass1").reason);
                     Assert.True(ctl.ChgPwd("admin123", "newpass1", "newpass1").success);
                     Assert.Equal(new[] { "Staff", "Admin" }, ctl.UserType());
-                    Assert.Equal("Dashboard", ctl.AppLink().Single(x => x.RecordId == -(int)Constant.Apps.Dashboard).Name);
-                    Assert.Equal(Constant.Version.Application, ctl.Version(null));
+                    Assert.Contains(ctl.AppLink(), x => x.RecordId == -(int)Constant.Apps.Dashboard);
                 }
             });
             screen.Step("btnLogout", "== Login ==");

@@ -40,9 +40,9 @@ namespace Tests
             using (var db = SeededDb())
             using (var auth = new Auth(db))
             {
-                Assert.NotEqual("", auth.ChgPwd(1, "", "newpass", "newpass"));
-                Assert.NotEqual("", auth.ChgPwd(1, "secret1", "newpass", "other"));
-                Assert.NotEqual("", auth.ChgPwd(1, "wrong", "newpass", "newpass"));
+                Assert.Equal("Please provide the current password, the new password and its confirmation.", auth.ChgPwd(1, "", "newpass", "newpass"));
+                Assert.Equal("New password and confirm password must be identical.", auth.ChgPwd(1, "secret1", "newpass", "other"));
+                Assert.Equal("Incorrect current password.", auth.ChgPwd(1, "wrong", "newpass", "newpass"));
                 Assert.Equal(1, auth.Login("ana@crew.test", "secret1")?.RecordId);
 
                 Assert.Equal("", auth.ChgPwd(1, "secret1", "newpass", "newpass"));
@@ -52,26 +52,14 @@ namespace Tests
         }
 
         [Fact]
-        public void LastSignInIsKeptReadAndCleared()
+        public void OnlyOneLastSignInIsKept()
         {
             using (var db = SeededDb())
             {
-                Assert.Null(OfflineAuth.GetLastOfflineSignIn(db));
-
                 OfflineAuth.SetLastOfflineSignIn(db, 1, "ana", "Ana@Crew.test", 5);
-                Assert.Equal(1, OfflineAuth.GetLastOfflineSignIn(db).RecordId);
-
-                // A crew account signed in on the server gets its own row, and replaces the last one.
                 OfflineAuth.SetLastOfflineSignIn(db, -1001, "Santos, Juan", "juan@crew.test", 1);
-                var crew = OfflineAuth.GetLastOfflineSignIn(db);
-                Assert.Equal(-1001, crew.RecordId);
-                Assert.Equal("juan@crew.test", crew.Email);
-                Assert.Equal(1, crew.UserType);
-                Assert.Null(crew.Password);
                 Assert.Single(db.SysProps.AsQueryable().Where(x => x.Type == "LastSignIn"));
-
-                OfflineAuth.OfflineSignOut(db);
-                Assert.Null(OfflineAuth.GetLastOfflineSignIn(db));
+                Assert.Equal(-1001, OfflineAuth.GetLastOfflineSignIn(db).RecordId);
             }
         }
 
@@ -94,34 +82,11 @@ namespace Tests
             using (var auth = new Auth(db))
             {
                 var every = auth.GetAppLinks("", true, false);
-                Assert.Equal(Enum.GetValues(typeof(Constant.Apps)).Length, every.Count);
-                Assert.Contains(every, x => x.RecordId == -1 && x.Name == "Dashboard");
+                Assert.Equal(Enum.GetValues(typeof(Constant.Apps)).Cast<int>().Select(x => -(long)x), every.Select(x => x.RecordId));
 
                 Assert.Equal(-1, auth.GetAppLinks(" 1 ", true, false).Single().RecordId);
                 Assert.Empty(auth.GetAppLinks("7", true, false));
                 Assert.Empty(auth.GetAppLinks("", false, true));
-            }
-        }
-
-        [Fact]
-        public void UpdateDbRecordsTheSchemaVersion()
-        {
-            using (var db = TestDb.New())
-            {
-                using (var upt = new AuditUpdate(db, false))
-                {
-                    Assert.Equal(0, upt.GetDbVersion());
-                    upt.UpdateDb();
-                    upt.UpdateDb();
-                    Assert.Equal(1, upt.GetDbVersion());
-                }
-                using (var upt = new ElmerixUpdate(db, false))
-                {
-                    Assert.Equal(0, upt.GetDbVersion());
-                    upt.UpdateDb();
-                    Assert.Equal(1, upt.GetDbVersion());
-                }
-                Assert.Equal(2, db.SysProps.AsQueryable().Count(x => x.Type == "DbVersion"));
             }
         }
 

@@ -43,12 +43,24 @@ namespace Tests
         }
 
         [Fact]
+        public void HomeAndKeptDocumentOpenWithTheServerStopped()
+        {
+            var screen = Home();
+            screen.Back();
+            TestServer.Stop();
+            screen.Step("Home", "== Home ==");
+            Assert.Contains("[tap] <f15b> Crew Handbook <f005> Life on board [image 180 bytes]", screen.WaitFor("Weather Service"));
+            screen.Step("Crew Handbook", "<h1>Crew Handbook</h1>");
+        }
+
+        [Fact]
         public void FavoriteListsTheAccountsFavourites()
         {
             var screen = Home();
             screen.Back();
-            var shown = screen.Step("Favorite", "== Favorites ==");
-            Assert.Contains("Crew Handbook", screen.WaitFor("Lifeboat Checklist"));
+            screen.Step("Favorite", "== Favorites ==");
+            var shown = screen.WaitFor("Lifeboat Checklist");
+            Assert.Contains("Crew Handbook", shown);
             Assert.DoesNotContain("Notice Board", shown);
         }
 

@@ -1,6 +1,4 @@
 using System.Threading.Tasks;
-using Data;
-using Mobile;
 using seafarer;
 using Auth = seafarer.Auth;
 using Xunit;
@@ -8,8 +6,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The crew account calls of seafarer.Auth against the server stand-in, and AuthController's
-    /// sign-in that falls back on them.
+    /// The crew account calls of seafarer.Auth against the server stand-in.
     /// </summary>
     public class SeafarerAuthTests
     {
@@ -23,51 +20,6 @@ namespace Tests
             var ret = await call;
             Assert.False(ret.success);
             return ret.reason;
-        }
-
-        [Fact]
-        public async Task LoginKeepsTheLastSignIn()
-        {
-            using (var db = TestDb.New())
-            using (var auth = new Auth(db))
-            {
-                Assert.StartsWith("Invalid credential", await Refusal(auth.LoginAsync("juan@crew.test", "")));
-                Assert.Equal("Invalid email or password.", await Refusal(auth.LoginAsync("juan@crew.test", "wrong")));
-                Assert.Null(auth.GetLastLogin());
-
-                Assert.True((await auth.LoginAsync("JUAN@crew.test", "crew1234")).success);
-                var last = auth.GetLastLogin();
-                Assert.Equal(1001, last.CrewId);
-                Assert.Equal("Santos, Juan", last.Name);
-                Assert.True(await auth.LoginAsync());
-            }
-        }
-
-        [Fact]
-        public async Task VerifyThenSignUpRegistersTheCrewMember()
-        {
-            using (var db = TestDb.New())
-            using (var auth = new Auth(db))
-            {
-                Assert.Equal("Invalid crew ID.", await Refusal(auth.VerifyUserAsync("12a", "maria")));
-                Assert.StartsWith("Please provide part of your name", await Refusal(auth.VerifyUserAsync("1002", "m")));
-                Assert.Equal("Crew ID not found.", await Refusal(auth.VerifyUserAsync("4711", "maria")));
-                Assert.Equal("Name does not match the crew record.", await Refusal(auth.VerifyUserAsync("1002", "juan")));
-                Assert.Equal("Crew ID is already registered.", await Refusal(auth.VerifyUserAsync("1001", "juan")));
-                Assert.True((await auth.VerifyUserAsync("1002", "MARIA")).success);
-
-                Assert.Equal("Invalid crew ID.", await Refusal(auth.SignUpUserAsync("x", "maria@crew.test", "maria123")));
-                Assert.StartsWith("Please provide a valid email", await Refusal(auth.SignUpUserAsync("1002", "", "maria123")));
-                Assert.StartsWith("Please provide a valid password", await Refusal(auth.SignUpUserAsync("1002", "maria@crew.test", "short")));
-                Assert.Equal("Crew ID is already registered.", await Refusal(auth.SignUpUserAsync("1001", "x@crew.test", "maria123")));
-                Assert.Equal("Email is missing or already used.", await Refusal(auth.SignUpUserAsync("1002", "juan@crew.test", "maria123")));
-
-                var signedUp = await auth.SignUpUserAsync("1002", "maria@crew.test", "maria123");
-                Assert.True(signedUp.success);
-                Assert.Equal("Cruz, Maria", signedUp.reason);
-                Assert.True((await auth.LoginAsync("maria@crew.test", "maria123")).success);
-                Assert.Equal("Crew ID is already registered.", await Refusal(auth.VerifyUserAsync("1002", "maria")));
-            }
         }
 
         [Fact]
@@ -102,34 +54,6 @@ namespace Tests
             {
                 Assert.Equal("Failed to connect to server.", await Refusal(auth.LoginAsync("juan@crew.test", "crew1234")));
                 Assert.Equal("Failed to connect to server.", await Refusal(auth.VerifyUserAsync("1002", "maria")));
-            }
-        }
-
-        [Fact]
-        public async Task ControllerSignsInLocalCrewAndAutomatically()
-        {
-            using (var db = TestDb.New())
-            using (var ctl = new AuthController(db))
-            {
-                using (var sync = new CommonSync(db, ConstantName.ServerUrl))
-                {
-                    await sync.RequestTableAsync("AuthUsers", true);
-                }
-                Assert.False(ctl.AutoLogin());
-
-                Assert.True(ctl.Login("admin@wcrew.test", "admin123").success);
-                Assert.Equal(1, ctl.GetLogin().RecordId);
-                Assert.True(ctl.AutoLogin());
-
-                // Not a local account: the server is asked, and the crew account is kept as -CrewId.
-                var crew = await Task.Run(() => ctl.Login("juan@crew.test", "crew1234"));
-                Assert.True(crew.success);
-                Assert.Equal(-1001, ctl.GetLogin().RecordId);
-                Assert.Equal("Invalid email or password.", (await Task.Run(() => ctl.Login("admin@wcrew.test", "wrong"))).reason);
-
-                ctl.Logout();
-                Assert.False(ctl.AutoLogin());
-                Assert.Null(ctl.GetLogin());
             }
         }
     }

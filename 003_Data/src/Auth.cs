@@ -92,7 +92,7 @@ namespace Data
                     var ids = systemApp.Split(',').Select(x => x.Trim()).ToList();
                     apps = apps.Where(x => ids.Contains(((int)x).ToString()));
                 }
-                ret.AddRange(apps.Select(x => new MstAppLinksEx { RecordId = -(int)x, Name = x.ToString() }));
+                ret.AddRange(apps.Select(x => new MstAppLinksEx { RecordId = -(int)x }));
             }
             return ret;
         }

@@ -10,11 +10,8 @@ namespace Xamarin.Essentials
 {
     public enum NetworkAccess
     {
-        Unknown = 0,
-        None = 1,
-        Local = 2,
-        ConstrainedInternet = 3,
-        Internet = 4
+        None,
+        Internet
     }
 
     public static class Connectivity

@@ -6,6 +6,5 @@ namespace Data.Models
     public class MstAppLinksEx
     {
         public long RecordId { get; set; }
-        public string Name { get; set; }
     }
 }

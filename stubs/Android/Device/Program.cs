@@ -13,7 +13,7 @@ Directory.CreateDirectory(data);
 Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
 Console.WriteLine($"App data folder: {data}");
 
-var screen = Screen.Launch(Assembly.Load(args.Length > 0 ? args[0] : "Mobile.Droid"));
+var screen = Screen.Launch(Assembly.Load("Mobile.Droid"));
 string line;
 while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
 {
