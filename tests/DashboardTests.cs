@@ -35,6 +35,15 @@ namespace Tests
         }
 
         [Fact]
+        public void AccountWithNoRoleSeesNoApps()
+        {
+            var shown = Phone.SignedIn("staff@wcrew.test", "staff123", data => data.AuthUsers.Single(x => x.RecordId == 2).UserType = 0).Text;
+            Assert.Contains("2 staff", shown);
+            Assert.DoesNotContain("[crash]", shown);
+            Assert.DoesNotContain("<f015> Home", shown);
+        }
+
+        [Fact]
         public void RefreshIconSyncsWithProgressAfterChecks()
         {
             var screen = Phone.SignedIn();

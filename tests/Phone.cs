@@ -27,19 +27,19 @@ namespace Tests
             return Screen.Launch(typeof(Mobile.Droid.MainActivity).Assembly);
         }
 
-        /// <summary>A fresh install against fresh server data, its first-launch update done.</summary>
-        public static Screen Installed()
+        /// <summary>A fresh install against fresh server data (changed by edit), its first-launch update done.</summary>
+        public static Screen Installed(Action<Server.SeedData> edit = null)
         {
-            TestServer.Start();
+            TestServer.Start(edit);
             var screen = Start();
             screen.WaitFor("[button] Continue");
             return screen;
         }
 
         /// <summary>A fresh install, signed in through the login page.</summary>
-        public static Screen SignedIn(string email = "admin@wcrew.test", string password = "admin123")
+        public static Screen SignedIn(string email = "admin@wcrew.test", string password = "admin123", Action<Server.SeedData> edit = null)
         {
-            var screen = Installed();
+            var screen = Installed(edit);
             screen.Step("Continue", "== Login ==");
             screen.Fill("email", email);
             screen.Fill("password", password);

@@ -39,6 +39,7 @@ namespace Mobile
                 if (loginType != null)
                 {
                     loginType.LastEdit = DateTime.UtcNow;
+                    db.SaveChanges();
                     ret.success = true;
                     ret.reason = "";
                 }

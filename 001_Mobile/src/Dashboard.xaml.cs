@@ -86,8 +86,8 @@ namespace Mobile
             using (var oAuth = new AuthController(App.Db))
             { 
                 // Only a link whose RecordId is the negative of the Dashboard app value counts. If
-                // there is none, appLink is null and no tiles are shown.
-                app_dashboard = oAuth.AppLink().Where(x => x.RecordId * -1 == (int)Data.Constant.Apps.Dashboard).FirstOrDefault();
+                // there is none, or no user with a role, appLink is null and no tiles are shown.
+                app_dashboard = oAuth.AppLink()?.Where(x => x.RecordId * -1 == (int)Data.Constant.Apps.Dashboard).FirstOrDefault();
             }
 
             app_notif = App.Db.MstNotifications.Where(x => x.UserId == Helper.GetLoginUserId())

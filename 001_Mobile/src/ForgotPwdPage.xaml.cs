@@ -28,11 +28,11 @@ namespace Mobile
 
         private void OnResetClickedAsync(object sender, EventArgs evt)
         {
-            try
+            // The try/catch sits inside the lambda, so a failure while it runs (such as a reply that
+            // is not JSON) is caught here.
+            Device.BeginInvokeOnMainThread(async () =>
             {
-                // The try/catch only covers queuing this lambda, so failures inside it are not
-                // caught here.
-                Device.BeginInvokeOnMainThread(async () =>
+                try
                 {
                     using (UserDialogs.Instance.Loading("Reset Password"))
                     {
@@ -46,9 +46,9 @@ namespace Mobile
                             await DisplayAlert("Reset Password", response.reason, "Close");
                         }
                     }
-                });
-            }
-            catch (Exception) { }
+                }
+                catch (Exception) { }
+            });
         }
 
 

@@ -20,17 +20,15 @@ namespace Mobile
             Helper.SetStatusBarColor(null, null);
         }
 
-        async void OnLoginClickedAsync(object sender, EventArgs evt)
+        void OnLoginClickedAsync(object sender, EventArgs evt)
         {
-            // Only exceptions thrown before the main-thread callback starts land here. Failures
-            // inside the callback are not caught by this block.
-            try
+            // Start login process.
+            msg.Text = "Verifying your login credential. Please wait...";
+            // The verify step runs on the main thread so the loading dialog and the msg label
+            // can be touched from inside it; the try/catch inside it sees its failures.
+            Device.BeginInvokeOnMainThread(async () =>
             {
-                // Start login process.
-                msg.Text = "Verifying your login credential. Please wait...";
-                // The verify step runs on the main thread so the loading dialog and the msg label
-                // can be touched from inside it.
-                Device.BeginInvokeOnMainThread(async () =>
+                try
                 {
                     using (Acr.UserDialogs.UserDialogs.Instance.Loading("Logging In", maskType: Acr.UserDialogs.MaskType.Black))
                     {
@@ -64,13 +62,13 @@ namespace Mobile
                             Navigation.RemovePage(this);
                         }
                     }
-                });
-            }
-            catch (Exception exc)
-            {
-                msg.Text = "Enter your login credential.";
-                await Helper.DisplayException(this, exc);
-            }
+                }
+                catch (Exception exc)
+                {
+                    msg.Text = "Enter your login credential.";
+                    await Helper.DisplayException(this, exc);
+                }
+            });
         }
 
         async void OnSignupClickedAsync(object sender, EventArgs evt)

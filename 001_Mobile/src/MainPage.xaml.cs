@@ -43,12 +43,16 @@ namespace Mobile
         // Update DB and perform AutoLogin.
         private async void UpdateAsync()
         {
-            // The database update and server sync run only on the first launch of each app
-            // version. Later launches go straight to auto-login.
-            if (VersionTracking.IsFirstLaunchForCurrentVersion)
+            // The database update and server sync run on the first launch of each app version,
+            // and again on each later launch until one has finished. Other launches go straight
+            // to auto-login.
+            if (VersionTracking.IsFirstLaunchForCurrentVersion || seafarer.Setting.Get(App.Db, "UpdatePending", null) != null)
             {
                 // Update DB.
-                await UpdateDbAsync();
+                if (await UpdateDbAsync())
+                    seafarer.Setting.Remove(App.Db, "UpdatePending", null);
+                else
+                    seafarer.Setting.Set(App.Db, "UpdatePending", null, null, null);
             }
             else
             {

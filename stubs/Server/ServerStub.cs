@@ -45,7 +45,7 @@ namespace Server
             var app = builder.Build();
             app.Urls.Add($"http://127.0.0.1:{port}");
 
-            app.MapGet("/api/seafarer/login", (HttpRequest r) =>
+            app.MapPost("/api/seafarer/login", (HttpRequest r) =>
             {
                 var crew = FindCrew(data, Q(r, "email"), Q(r, "pwd"));
                 return crew == null ? Reply(false, "Invalid email or password.")
@@ -54,7 +54,7 @@ namespace Server
             app.MapGet("/api/seafarer/reset", (HttpRequest r) =>
                 FindCrew(data, Q(r, "email"), null) == null ? Reply(false, "Email is not registered.")
                     : Reply(true, $"A new password has been sent to {Q(r, "email")}."));
-            app.MapGet("/api/seafarer/change", (HttpRequest r) =>
+            app.MapPost("/api/seafarer/change", (HttpRequest r) =>
             {
                 var crew = FindCrew(data, Q(r, "email"), Q(r, "oldPwd"));
                 if (crew == null)
@@ -62,7 +62,7 @@ namespace Server
                 crew.Password = Auth.EncryptPassword(Q(r, "newPwd"));
                 return Reply(true, "Password changed.");
             });
-            app.MapGet("/api/seafarer/deregisteruser", (HttpRequest r) =>
+            app.MapPost("/api/seafarer/deregisteruser", (HttpRequest r) =>
             {
                 var crew = FindCrew(data, Q(r, "email"), Q(r, "pwd"));
                 if (crew == null)
@@ -80,7 +80,7 @@ namespace Server
                     return Reply(false, "Name does not match the crew record.");
                 return crew.Email != null ? Reply(false, "Crew ID is already registered.") : Reply(true, "Crew verified.");
             });
-            app.MapGet("/api/seafarer/signupuser", (HttpRequest r) =>
+            app.MapPost("/api/seafarer/signupuser", (HttpRequest r) =>
             {
                 var crew = data.Crew.FirstOrDefault(x => x.CrewId.ToString() == Q(r, "id"));
                 if (crew == null)
@@ -115,7 +115,8 @@ namespace Server
             return app;
         }
 
-        static string Q(HttpRequest r, string key) => r.Query[key].ToString();
+        /// <summary>A form field of a posted form (a password is never sent in the address), else a query value.</summary>
+        static string Q(HttpRequest r, string key) => (r.HasFormContentType ? r.Form[key] : r.Query[key]).ToString();
 
         static bool Same(string a, string b) => a != null && string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
 

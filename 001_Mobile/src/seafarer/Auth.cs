@@ -110,7 +110,7 @@ namespace seafarer
                 {
                     try
                     {
-                        ret = JsonConvert.DeserializeObject<SeafarerApiResponse>(await Helper.GetAsync(ConstantName.ServerUrl + $"/api/seafarer/login?email={Uri.EscapeDataString(email)}&pwd={Uri.EscapeDataString(password)}"));
+                        ret = JsonConvert.DeserializeObject<SeafarerApiResponse>(await Util.PostAsync(ConstantName.ServerUrl + "/api/seafarer/login", $"email={Uri.EscapeDataString(email)}&pwd={Uri.EscapeDataString(password)}", "application/x-www-form-urlencoded"));
                         if (ret != null)
                         {
                             if (ret.success == true && !string.IsNullOrEmpty(ret.reason))
@@ -231,7 +231,7 @@ namespace seafarer
                 {
                     try
                     {
-                        ret = JsonConvert.DeserializeObject<SeafarerApiResponse>(await Helper.GetAsync(ConstantName.ServerUrl + $"/api/seafarer/change?email={Uri.EscapeDataString(email)}&oldPwd={Uri.EscapeDataString(oldPwd)}&newPwd={Uri.EscapeDataString(newPwd)}"));
+                        ret = JsonConvert.DeserializeObject<SeafarerApiResponse>(await Util.PostAsync(ConstantName.ServerUrl + "/api/seafarer/change", $"email={Uri.EscapeDataString(email)}&oldPwd={Uri.EscapeDataString(oldPwd)}&newPwd={Uri.EscapeDataString(newPwd)}", "application/x-www-form-urlencoded"));
                     }
                     catch (Exception) { }
                 }
@@ -268,7 +268,7 @@ namespace seafarer
                 {
                     try
                     {
-                        ret = JsonConvert.DeserializeObject<SeafarerApiResponse>(await Helper.GetAsync(ConstantName.ServerUrl + $"/api/seafarer/deregisteruser?email={Uri.EscapeDataString(email)}&pwd={Uri.EscapeDataString(pwd)}"));
+                        ret = JsonConvert.DeserializeObject<SeafarerApiResponse>(await Util.PostAsync(ConstantName.ServerUrl + "/api/seafarer/deregisteruser", $"email={Uri.EscapeDataString(email)}&pwd={Uri.EscapeDataString(pwd)}", "application/x-www-form-urlencoded"));
                     }
                     catch (Exception) { }
                 }
@@ -340,7 +340,7 @@ namespace seafarer
                 {
                     try
                     {
-                        ret = JsonConvert.DeserializeObject<SeafarerApiResponse>(await Helper.GetAsync(ConstantName.ServerUrl + $"/api/seafarer/signupuser?id={Uri.EscapeDataString(crewId)}&email={Uri.EscapeDataString(email)}&pwd={Uri.EscapeDataString(password)}"));
+                        ret = JsonConvert.DeserializeObject<SeafarerApiResponse>(await Util.PostAsync(ConstantName.ServerUrl + "/api/seafarer/signupuser", $"id={Uri.EscapeDataString(crewId)}&email={Uri.EscapeDataString(email)}&pwd={Uri.EscapeDataString(password)}", "application/x-www-form-urlencoded"));
                     }
                     catch (Exception) { }
                 }

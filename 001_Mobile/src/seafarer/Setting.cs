@@ -1,4 +1,5 @@
 using Data.Models;
+using Microsoft.EntityFrameworkCore;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -31,10 +32,11 @@ namespace seafarer
             bool ret = false;
             if (!string.IsNullOrEmpty(Type))
             {
+                SysProps d = null;
                 try
                 {
                     DateTime dt = ts.HasValue ? ts.Value : DateTime.UtcNow;
-                    var d = Setting.Get(db, Type, Name);
+                    d = Setting.Get(db, Type, Name);
                     string n = string.IsNullOrEmpty(Name) ? Type : Name;
                     if (d == null)
                     {
@@ -60,7 +62,12 @@ namespace seafarer
                     db.SaveChanges();
                     ret = true;
                 }
-                catch (Exception) { }
+                catch (Exception)
+                {
+                    // The row that failed to save is no longer tracked, so later saves don't retry it.
+                    if (d != null)
+                        db.Entry(d).State = EntityState.Detached;
+                }
             }
             return ret;
         }
