@@ -52,7 +52,7 @@ namespace Mobile
             base.OnAppearing();
 
             AuthUsers user = null;
-            List<string> listType = new List<string>();
+            List<string> listType = null;
             using (var oAuth = new AuthController(App.Db))
             {
                 user = oAuth.GetLogin();
@@ -81,8 +81,7 @@ namespace Mobile
 
         private void InitApp()
         {
-            var app_dashboard = new MstAppLinksEx();
-            var app_notif = new Dictionary<long, int>();
+            MstAppLinksEx app_dashboard = null;
             using (var oAuth = new AuthController(App.Db))
             { 
                 // Only a link whose RecordId is the negative of the Dashboard app value counts. If
@@ -90,7 +89,7 @@ namespace Mobile
                 app_dashboard = oAuth.AppLink()?.Where(x => x.RecordId * -1 == (int)Data.Constant.Apps.Dashboard).FirstOrDefault();
             }
 
-            app_notif = App.Db.MstNotifications.Where(x => x.UserId == Helper.GetLoginUserId())
+            var app_notif = App.Db.MstNotifications.Where(x => x.UserId == Helper.GetLoginUserId())
                          .Where(x =>x.AppId == (int)Data.Constant.Apps.Dashboard)
                          .GroupBy(x => x.AppId)
                          .Select(x => new { AppId = x.Key, Qty = x.Count() })
@@ -106,7 +105,7 @@ namespace Mobile
 
             if ( appLink != null)
             {
-                var f5 = new Frame
+                var homeFrame = new Frame
                 {
                     CornerRadius = 5,
                     Padding = new Thickness(5, 1, 1, 1),
@@ -114,18 +113,18 @@ namespace Mobile
                     BorderColor = Helper.GRAY20
                 };
 
-                var row1 = new StackLayout
+                var homeRow = new StackLayout
                 {
                     Orientation = StackOrientation.Horizontal,
                     VerticalOptions = LayoutOptions.Center,
                     Spacing = 1
                 };
 
-                row1.Children.Add(Helper.CreateIcon(FontAwesome.FAHome, BUTTONSIZE, Helper.SUCCESS, Color.Transparent));
-                row1.Children.Add(Helper.CreateLabel("Home", Color.Black));
-                f5.Content = row1;
+                homeRow.Children.Add(Helper.CreateIcon(FontAwesome.FAHome, BUTTONSIZE, Helper.SUCCESS, Color.Transparent));
+                homeRow.Children.Add(Helper.CreateLabel("Home", Color.Black));
+                homeFrame.Content = homeRow;
 
-                f5.GestureRecognizers.Add(new TapGestureRecognizer
+                homeFrame.GestureRecognizers.Add(new TapGestureRecognizer
                 {
                     Command = new Command(async () =>
                     {
@@ -133,9 +132,9 @@ namespace Mobile
                     })
                 });
 
-                appList.Children.Add(f5);
+                appList.Children.Add(homeFrame);
 
-                var f4 = new Frame
+                var favoriteFrame = new Frame
                 {
                     CornerRadius = 5,
                     Padding = new Thickness(5, 1, 1, 1),
@@ -143,18 +142,18 @@ namespace Mobile
                     BorderColor = Helper.GRAY20
                 };
 
-                var row2 = new StackLayout
+                var favoriteRow = new StackLayout
                 {
                     Orientation = StackOrientation.Horizontal,
                     VerticalOptions = LayoutOptions.Center,
                     Spacing = 1
                 };
 
-                row2.Children.Add(Helper.CreateIcon(FontAwesome.FAStar, BUTTONSIZE, Helper.WARNING, Color.Transparent));
-                row2.Children.Add(Helper.CreateLabel("Favorite", Color.Black));
-                f4.Content = row2;
+                favoriteRow.Children.Add(Helper.CreateIcon(FontAwesome.FAStar, BUTTONSIZE, Helper.WARNING, Color.Transparent));
+                favoriteRow.Children.Add(Helper.CreateLabel("Favorite", Color.Black));
+                favoriteFrame.Content = favoriteRow;
 
-                f4.GestureRecognizers.Add(new TapGestureRecognizer
+                favoriteFrame.GestureRecognizers.Add(new TapGestureRecognizer
                 {
                     Command = new Command(async () =>
                     {
@@ -164,9 +163,9 @@ namespace Mobile
                     })
                 });
 
-                appList.Children.Add(f4);
+                appList.Children.Add(favoriteFrame);
 
-                var f3 = new Frame
+                var searchFrame = new Frame
                 {
                     CornerRadius = 5,
                     Padding = new Thickness(5, 1, 1, 1),
@@ -174,18 +173,18 @@ namespace Mobile
                     BorderColor = Helper.GRAY20
                 };
 
-                var row3 = new StackLayout
+                var searchRow = new StackLayout
                 {
                     Orientation = StackOrientation.Horizontal,
                     VerticalOptions = LayoutOptions.Center,
                     Spacing = 1
                 };
 
-                row3.Children.Add(Helper.CreateIcon(FontAwesome.FASearch, BUTTONSIZE, Helper.PRIMARY, Color.Transparent));
-                row3.Children.Add(Helper.CreateLabel("Search", Color.Black));
-                f3.Content = row3;
+                searchRow.Children.Add(Helper.CreateIcon(FontAwesome.FASearch, BUTTONSIZE, Helper.PRIMARY, Color.Transparent));
+                searchRow.Children.Add(Helper.CreateLabel("Search", Color.Black));
+                searchFrame.Content = searchRow;
                  
-                f3.GestureRecognizers.Add(new TapGestureRecognizer
+                searchFrame.GestureRecognizers.Add(new TapGestureRecognizer
                 {
                     Command = new Command(async () =>
                     {
@@ -193,7 +192,7 @@ namespace Mobile
                     })
                 });
 
-                appList.Children.Add(f3);
+                appList.Children.Add(searchFrame);
             }
         }
 
@@ -275,7 +274,7 @@ namespace Mobile
 
 				// The floor means the added increments stay below 100. The bar is set to exactly
 				// 100 once all stages have finished.
-				var increment = (int)Math.Floor((double)100 / iSteps);
+				var increment = (int)Math.Floor(100.0 / iSteps);
 
 				using (var dlg = UserDialogs.Instance.Progress("Synchronizing data.\nPlease wait..."))
 				{

@@ -106,7 +106,7 @@ namespace Mobile.elmerix
 
             // Reload only on a real size change; the very first allocation always differs from the
             // initial 0 by 0.
-            if ((lastWidth != width || lastHeight != height))
+            if (lastWidth != width || lastHeight != height)
                 content.Reload();
 
             lastWidth = width;
